@@ -1,7 +1,6 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using Solredex.CC.Class;
 using System.Reflection;
 using Microsoft.Win32;
 

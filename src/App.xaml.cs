@@ -164,6 +164,7 @@ namespace Solredex.CC
 
                             MainWindow l_mainWindow = new MainWindow();
                             l_mainWindow.IsAutoHide = true;
+                            l_mainWindow.StateChanged += l_app.SysTray_StateChanged;
                             Current.MainWindow = l_mainWindow;
                             l_app.Run(l_mainWindow);
                         }

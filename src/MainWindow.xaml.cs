@@ -648,6 +648,18 @@ namespace Solredex.CC
             WebSolredexComboBoxItem.Click += new RoutedEventHandler(bnt_SolredexWebBrowser_Click);
             lbox_LeftMenu.Items.Add(WebSolredexComboBoxItem);
 
+            //提醒功能
+            Button RemindComboBoxItem = new Button();
+            SetButtonStyle(RemindComboBoxItem, "RemindIconBrush", "提醒功能");
+            RemindComboBoxItem.Click += new RoutedEventHandler(bnt_RemindControl_Click);
+            lbox_LeftMenu.Items.Add(RemindComboBoxItem);
+
+            //个人任务
+            Button ITasksComboBoxItem = new Button();
+            SetButtonStyle(ITasksComboBoxItem, "ITasksIconBrush", "个人任务");
+            ITasksComboBoxItem.Click += new RoutedEventHandler(bnt_ITasksControl_Click);
+            lbox_LeftMenu.Items.Add(ITasksComboBoxItem);
+
             #region 点击左右菜单和底部菜单可以切换功能
 
             List<Button> buttonList = new List<Button>();
@@ -681,6 +693,7 @@ namespace Solredex.CC
             AccurateSelectTBSItem.Background = Resources["bottom_AccurateSelect_DefaultBrush"] as ImageBrush;
             AccurateSelectTBSItem.Foreground = Resources["bottom_AccurateSelect_EnterBrush"] as ImageBrush;
             AccurateSelectTBSItem.Click += new RoutedEventHandler(bnt_SearchContactWebBrowser_Click);
+            foreach (Button bottomItem in new Button[] { ContactsManagerTBSItem, CarteManagerTBSItem, AccurateSelectTBSItem }) sp_bottom.Children.Add(bottomItem);
 
             #endregion
         }

@@ -1420,6 +1420,14 @@ namespace Solredex.CC
         /// </summary>
         void bnt_sys_Click(object sender, RoutedEventArgs e)
         {
+            MenuItem aboutItem = new MenuItem() { Header = "关于" };
+            aboutItem.Click += (s, a) => AboutWindow.Show(this);
+            MenuItem exitItem = new MenuItem() { Header = "退出" };
+            exitItem.Click += (s, a) => exit_Click(s, a);
+            ContextMenu sysMenu = new ContextMenu() { PlacementTarget = bnt_sys };
+            sysMenu.Items.Add(aboutItem);
+            sysMenu.Items.Add(exitItem);
+            sysMenu.IsOpen = true;
         }
 
         /// <summary>

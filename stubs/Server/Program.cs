@@ -229,7 +229,10 @@ namespace Solredex.CC.Server
                 Group l_group = request.GroupData == null ? null : l_groups.FirstOrDefault(g => g.GroupID == BitConverter.ToInt64(request.GroupData, 0));
                 if (l_group == null)
                 {
+                    //没有这个组：原样回复组记录
                     l_reply.MessageCode = MessageCode.Errer;
+                    l_reply.GroupCount = 1;
+                    l_reply.GroupData = request.GroupData;
                     return l_reply;
                 }
                 if (request.Flag == Flags.DataUpload)

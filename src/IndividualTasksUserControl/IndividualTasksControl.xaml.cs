@@ -18,6 +18,11 @@ namespace Solredex.CC.IndividualTasksUserControl
         {
             InitializeComponent();
             dp_Date.SelectedDate = DateTime.Today;
+            BindTask();
+        }
+
+        private void BindTask()
+        {
             lbox_Task.ItemsSource = m_taskDAL.GetListArray(string.Empty);
         }
 
@@ -41,7 +46,7 @@ namespace Solredex.CC.IndividualTasksUserControl
                 Remarks = txt_Remarks.Text.Trim()
             });
             txt_Title.Text = txt_Remarks.Text = string.Empty;
-            lbox_Task.ItemsSource = m_taskDAL.GetListArray(string.Empty);
+            BindTask();
         }
 
         private void bnt_Delete_Click(object sender, RoutedEventArgs e)
@@ -50,7 +55,7 @@ namespace Solredex.CC.IndividualTasksUserControl
             if (l_task != null)
             {
                 m_taskDAL.Delete(l_task.ID);
-                lbox_Task.ItemsSource = m_taskDAL.GetListArray(string.Empty);
+                BindTask();
             }
         }
     }

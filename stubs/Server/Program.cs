@@ -149,10 +149,11 @@ namespace Solredex.CC.Server
                 case Commands.LoginRequest:
                     return Login(Read(new LoginRequest(), message), ep);
                 case Commands.LoginRecordRequest:
+                    return new Head { Command = command };
                 case Commands.LogoutRequest:
                     {
-                        LogoutRequest l_request = command == Commands.LogoutRequest ? Read(new LogoutRequest(), message) : null;
-                        if (l_request != null && Find(l_request.SessionKey, l_request.UserIdentity) != null)
+                        LogoutRequest l_request = Read(new LogoutRequest(), message);
+                        if (Find(l_request.SessionKey, l_request.UserIdentity) != null)
                         {
                             s_sessions.Remove(l_request.SessionKey);
                         }

@@ -88,9 +88,9 @@ namespace Solredex.CC.Server
             s_udp.Start();
 
             HttpListener l_http = new HttpListener();
-            l_http.Prefixes.Add("http://127.0.0.1:" + s_httpPort + "/");
+            l_http.Prefixes.Add("http://localhost:" + s_httpPort + "/");
             l_http.Start();
-            Console.WriteLine("UDP 127.0.0.1:{0}, HTTP http://127.0.0.1:{1}/, {2} accounts", l_udpPort, s_httpPort, s_accounts.Count);
+            Console.WriteLine("UDP 127.0.0.1:{0}, HTTP http://localhost:{1}/, {2} accounts", l_udpPort, s_httpPort, s_accounts.Count);
             while (true)
             {
                 HttpListenerContext l_context = l_http.GetContext();
@@ -153,7 +153,9 @@ namespace Solredex.CC.Server
                 case Commands.LogoutRequest:
                     {
                         LogoutRequest l_request = Read(new LogoutRequest(), message);
-                        if (Find(l_request.SessionKey, l_request.UserIdentity) != null)
+                        Session l_session = Find(l_request.SessionKey, l_request.UserIdentity);
+                        //只注销发送方自己的会话：被挤下线的客户端不能注销新的会话
+                        if (l_session != null && l_session.EndPoint.Equals(ep))
                         {
                             s_sessions.Remove(l_request.SessionKey);
                         }
@@ -334,11 +336,11 @@ namespace Solredex.CC.Server
             object l_result = null;
             if (l_method == "GetAccountInfoByID")
             {
-                l_result = l_valid ? Info(Get(long.Parse(l_arg("friendId")))) : null;
+                l_result = l_valid ? Info(Get(long.Parse(l_arg("friendId"))), l_session) : null;
             }
             else if (l_method == "GetAccountInfoByIdetity")
             {
-                l_result = l_valid ? Info(s_accounts.FirstOrDefault(a => a.UserIdentity == l_arg("identity"))) : null;
+                l_result = l_valid ? Info(s_accounts.FirstOrDefault(a => a.UserIdentity == l_arg("identity")), l_session) : null;
             }
             else if (l_method == "AddFriendCard")
             {
@@ -371,13 +373,13 @@ namespace Solredex.CC.Server
             return new XDocument(new XElement(SoapEnv + "Envelope", new XAttribute(XNamespace.Xmlns + "soap", SoapEnv), new XElement(SoapEnv + "Body", l_response)));
         }
 
-        //WebServices.AccountInfoModel的各个字段
-        private static IEnumerable<XElement> Info(Account account)
+        //WebServices.AccountInfoModel的各个字段；隐身的帐号对别人显示离线，对自己显示隐身
+        private static IEnumerable<XElement> Info(Account account, Session caller)
         {
             if (account == null) return null;
             Session l_session;
-            byte l_state = s_sessions.TryGetValue(account.AccountID, out l_session) && l_session.State != ActiveStates.Hidden ? l_session.State : ActiveStates.OffLine;
-            string l_files = "http://127.0.0.1:" + s_httpPort + "/commonfile/";
+            byte l_state = s_sessions.TryGetValue(account.AccountID, out l_session) && (l_session.State != ActiveStates.Hidden || l_session == caller) ? l_session.State : ActiveStates.OffLine;
+            string l_files = "http://localhost:" + s_httpPort + "/commonfile/";
             List<XElement> l_fields = typeof(Account).GetProperties()
                 .Where(p => p.Name != "Password" && p.Name != "Groups" && p.Name != "Friends" && p.GetValue(account) != null)
                 .Select(p => new XElement(Tempuri + p.Name, p.GetValue(account))).ToList();

@@ -53,15 +53,16 @@ namespace Solredex.CC.Tests
         {
             RemindDAL l_dal = new RemindDAL(NewDatabase("CREATE TABLE Remind(ID INTEGER PRIMARY KEY AUTOINCREMENT,Title TEXT,Type INTEGER,Week INTEGER,RemindTime Datatime,Remarks TEXT,SoundFileUrl TEXT,CreateTime Datatime,IsOpen INTEGER)"));
             DateTime l_today = DateTime.Today;
-            DateTime l_old = l_today.AddDays(-30);
+            DateTime l_none = DateTime.MinValue.Date; //RemindControl：每天、每周不存日期
             int l_todayBit = 1 << (((int)l_today.DayOfWeek + 6) % 7); //周一1，周二2 ... 周日64
             int l_otherBit = 1 << (((int)l_today.DayOfWeek + 7) % 7);
-            l_dal.Add(new RemindModel { Title = "daily", Type = 1, RemindTime = l_old.AddHours(9) });
+            //按RemindControl的存法：星期只给每周，日期只给指定日期
+            l_dal.Add(new RemindModel { Title = "daily", Type = 1, RemindTime = l_none.AddHours(9) });
             l_dal.Add(new RemindModel { Title = "dated", Type = 2, RemindTime = l_today.AddHours(10) });
-            l_dal.Add(new RemindModel { Title = "weekly", Type = 3, Week = l_todayBit, RemindTime = l_old.AddHours(11) });
-            l_dal.Add(new RemindModel { Title = "closed", Type = 1, RemindTime = l_old, IsOpen = 1 });
-            l_dal.Add(new RemindModel { Title = "yesterday", Type = 2, RemindTime = l_today.AddDays(-1).AddHours(10) });
-            l_dal.Add(new RemindModel { Title = "otherday", Type = 3, Week = l_otherBit, RemindTime = l_old });
+            l_dal.Add(new RemindModel { Title = "weekly", Type = 3, Week = l_todayBit, RemindTime = l_none.AddHours(11) });
+            l_dal.Add(new RemindModel { Title = "closed", Type = 1, RemindTime = l_none, IsOpen = 1 });
+            l_dal.Add(new RemindModel { Title = "nextweek", Type = 2, RemindTime = l_today.AddDays(7).AddHours(10) });
+            l_dal.Add(new RemindModel { Title = "otherday", Type = 3, Week = l_otherBit, RemindTime = l_none.AddHours(10) });
 
             //MainWindow.m_RemindAvatarTimer_Tick的查询条件
             DateTime todaytime = new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day);

@@ -73,7 +73,7 @@ namespace Solredex.CC.ContactsManagerControl
             MenuItem l_rename = new MenuItem { Header = "重命名" };
             l_rename.Click += (s, e) =>
             {
-                string l_name = InputText("重命名分组", group.GroupName);
+                string l_name = InputText(Window.GetWindow(this), "重命名分组", group.GroupName);
                 if (l_name == string.Empty)
                 {
                     WarningWindow.Show(Window.GetWindow(this), "组名不能为空！");
@@ -97,15 +97,15 @@ namespace Solredex.CC.ContactsManagerControl
             return l_menu;
         }
 
-        //输入文字的小窗口，取消时返回null
-        private static string InputText(string title, string text)
+        //输入文字的小窗口，以主窗口为Owner（主窗口置顶），取消时返回null
+        private static string InputText(Window owner, string title, string text)
         {
             TextBox l_box = new TextBox { Text = text, MaxLength = 8, Margin = new Thickness(10) };
             Button l_ok = new Button { Content = "确定", IsDefault = true, Width = 75, Margin = new Thickness(10, 0, 10, 10), HorizontalAlignment = HorizontalAlignment.Right };
             StackPanel l_panel = new StackPanel();
             l_panel.Children.Add(l_box);
             l_panel.Children.Add(l_ok);
-            Window l_window = new Window { Title = title, Content = l_panel, Width = 220, SizeToContent = SizeToContent.Height, ResizeMode = ResizeMode.NoResize, WindowStartupLocation = WindowStartupLocation.CenterScreen };
+            Window l_window = new Window { Owner = owner, Title = title, Content = l_panel, Width = 220, SizeToContent = SizeToContent.Height, ResizeMode = ResizeMode.NoResize, WindowStartupLocation = WindowStartupLocation.CenterScreen };
             l_ok.Click += (s, e) => l_window.DialogResult = true;
             return l_window.ShowDialog() == true ? l_box.Text.Trim() : null;
         }

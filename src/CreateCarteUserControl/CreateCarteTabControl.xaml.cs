@@ -41,7 +41,7 @@ namespace Solredex.CC.CreateCarteUserControl
             WarningWindow.Show(Window.GetWindow(this), l_created ? "名片已创建，放在“我的关系”中。" : "创建名片失败！");
         }
 
-        //导入通讯录：姓名,手机,公司,职位
+        //导入通讯录：姓名,手机,公司,职位；Excel存的CSV是ANSI代码页，有BOM的UTF-8文件仍能识别
         private void bnt_Import_Click(object sender, RoutedEventArgs e)
         {
             OpenFileDialog l_dialog = new OpenFileDialog { Filter = "通讯录 (*.csv)|*.csv|所有文件 (*.*)|*.*" };
@@ -50,7 +50,7 @@ namespace Solredex.CC.CreateCarteUserControl
                 return;
             }
             int l_created = 0, l_failed = 0;
-            foreach (string l_line in File.ReadAllLines(l_dialog.FileName))
+            foreach (string l_line in File.ReadAllLines(l_dialog.FileName, System.Text.Encoding.Default))
             {
                 string[] l_fields = l_line.Split(',');
                 if (l_fields[0].Trim().Length == 0)

@@ -34,7 +34,7 @@ namespace Solredex.CC.IndividualTasksUserControl
                 WarningWindow.Show(Window.GetWindow(this), "请输入任务！");
                 return;
             }
-            if (!TimeSpan.TryParse(txt_Time.Text, out l_time))
+            if (!TimeSpan.TryParseExact(txt_Time.Text.Trim(), @"h\:mm", null, out l_time))
             {
                 WarningWindow.Show(Window.GetWindow(this), "时间的格式为 HH:mm！");
                 return;

@@ -35,7 +35,7 @@ namespace Solredex.CC.RemindUserControl
                 WarningWindow.Show(Window.GetWindow(this), "请输入提醒的标题！");
                 return;
             }
-            if (!TimeSpan.TryParse(txt_Time.Text, out l_time))
+            if (!TimeSpan.TryParseExact(txt_Time.Text.Trim(), @"h\:mm", null, out l_time))
             {
                 WarningWindow.Show(Window.GetWindow(this), "时间的格式为 HH:mm！");
                 return;
@@ -48,12 +48,14 @@ namespace Solredex.CC.RemindUserControl
                     l_week |= 1 << i;
                 }
             }
+            //每周才存星期，指定日期才存日期；其余的日期为DateTime.MinValue的日期，查询的日期条件不会命中
+            int l_type = cbox_Type.SelectedIndex + 1;
             m_remindDAL.Add(new RemindModel
             {
                 Title = txt_Title.Text.Trim(),
-                Type = cbox_Type.SelectedIndex + 1,
-                Week = l_week,
-                RemindTime = (dp_Date.SelectedDate ?? DateTime.Today).Date + l_time,
+                Type = l_type,
+                Week = l_type == 3 ? l_week : 0,
+                RemindTime = (l_type == 2 ? (dp_Date.SelectedDate ?? DateTime.Today).Date : DateTime.MinValue.Date) + l_time,
                 Remarks = txt_Remarks.Text.Trim(),
                 SoundFileUrl = txt_Sound.Text.Trim(),
                 IsOpen = 0

@@ -255,9 +255,12 @@ namespace Solredex.CC
                 }
                 else if (l_loginToken.MessageCode == MessageCode.Errer)
                 {
-                    WarningWindow l_window = new WarningWindow();
-                    l_window.SetWarningText("连接服务器错错,代码x100000215！");
-                    l_window.ShowDialog();
+                    m_logWait.Dispatcher.BeginInvoke(new Action(() =>
+                    {
+                        WarningWindow l_window = new WarningWindow();
+                        l_window.SetWarningText("连接服务器错错,代码x100000215！");
+                        l_window.ShowDialog();
+                    }));
                 }
             }
             else if (l_ph.Command == Commands.LoginReply)
@@ -282,6 +285,7 @@ namespace Solredex.CC
                         //获取本机操作系统
                         RegistryKey key = Registry.LocalMachine.OpenSubKey("Software\\Microsoft\\Windows NT\\CurrentVersion");
                         l_request.Platform = System.Text.Encoding.Unicode.GetBytes(DigitalHelper.DigitalConvert.ToString(key.GetValue("ProductName"), ""));
+                        key.Close();
                         l_request.SessionKey = lr.SessionKey;
                         l_request.UserAgent = null;
                         l_request.UserIdentity = lr.UserIdentity;
@@ -332,9 +336,13 @@ namespace Solredex.CC
                             SendIp = AppStaticHelper.AppStaticData.ServerIp
                         });
                     }
-                    catch (Exception)
+                    catch (Exception ex)
                     {
-
+                        m_logWait.Dispatcher.BeginInvoke(new Action(() =>
+                        {
+                            WarningWindow.Show(m_logWait, "登录失败：" + ex.Message);
+                            m_logWait.Close();
+                        }));
                     }
                 }
                 else if (lr.MessageCode == MessageCode.LoginErrer)
@@ -512,7 +520,8 @@ namespace Solredex.CC
             AccountInfoModel model = obj as AccountInfoModel;
             lock (AppStaticHelper.AppStaticData.GroupFriendList)
             {
-                CarteGroup l_group = AppStaticHelper.AppStaticData.GroupFriendList.FirstOrDefault(m => m.GroupID == model.GroupID);
+                //组不在列表中的好友放到“我的关系”
+                CarteGroup l_group = AppStaticHelper.AppStaticData.GroupFriendList.FirstOrDefault(m => m.GroupID == model.GroupID) ?? AppStaticHelper.AppStaticData.GroupFriendList[0];
                 l_group.FriedList.Add(model);
             }
         }

@@ -170,10 +170,10 @@ namespace Solredex.CC
 
                                     //登陆
                                     ActiveStateRequest loginRequest = new ActiveStateRequest(Version.V_0001, LoginSequence, (ushort)10);
-                                    loginRequest.SessionKey = (uint)item.AccountID;
+                                    loginRequest.SessionKey = (uint)AppStaticData.CurrentUserInfo.AccountID;
                                     loginRequest.SocketAddress = AppStaticData.GetIPEndPointListen(AppStaticData.NetWorkServer).ToArray();
-                                    loginRequest.UserIdentity = Encoding.ASCII.GetBytes(item.UserIdentity);
-                                    loginRequest.TargetID = (uint)AppStaticData.CurrentUserInfo.AccountID;
+                                    loginRequest.TargetUserIdentity = Encoding.ASCII.GetBytes(item.UserIdentity);
+                                    loginRequest.TargetID = (uint)item.AccountID;
                                     loginRequest.UserIdentity = Encoding.ASCII.GetBytes(AppStaticData.CurrentUserInfo.UserIdentity);
                                     loginRequest.ActiveState = Loginselect.Loginstatus;
 
@@ -298,7 +298,7 @@ namespace Solredex.CC
                             loginRequest.TargetID = (uint)item.AccountID;
                             loginRequest.TargetUserIdentity = Encoding.ASCII.GetBytes(item.UserIdentity);
                             loginRequest.SocketAddress = AppStaticData.GetIPEndPointListen(AppStaticData.NetWorkServer).ToArray();
-                            loginRequest.ActiveState = (byte)item.ActiveState;
+                            loginRequest.ActiveState = (byte)AppStaticData.CurrentUserInfo.ActiveState;
 
                             byte[] buffer = new byte[2048];
                             int Size = (int)loginRequest.Serialize(buffer, 0);
@@ -314,135 +314,131 @@ namespace Solredex.CC
         /// </summary>
         private void MainTimer_Elapsed(object sender)
         {
-            this.Dispatcher.BeginInvoke(new Action(() =>
+            lock (AppStaticData.GroupFriendList)
             {
-                lock (AppStaticData.GroupFriendList)
+                foreach (CarteGroup groupitem in AppStaticData.GroupFriendList)
                 {
-                    foreach (CarteGroup groupitem in AppStaticData.GroupFriendList)
+                    if (groupitem.GroupID == null || groupitem.GroupID > 0)
                     {
-                        if (groupitem.GroupID == null || groupitem.GroupID > 0)
+                        foreach (AccountInfoModel item in groupitem.FriedList)
                         {
-                            foreach (AccountInfoModel item in groupitem.FriedList)
+                            try
                             {
-                                try
+                                WebServices.AccountService ws = new WebServices.AccountService();
+                                WebServices.AccountInfoModel infomodel = ws.GetAccountInfoByID(AppStaticData.CurrentUserInfo.AccountID.Value, AppStaticData.CurrentUserInfo.Token, item.AccountID.Value);
+                                if (infomodel != null)
                                 {
-                                    WebServices.AccountService ws = new WebServices.AccountService();
-                                    WebServices.AccountInfoModel infomodel = ws.GetAccountInfoByID(AppStaticData.CurrentUserInfo.AccountID.Value, AppStaticData.CurrentUserInfo.Token, item.AccountID.Value);
-                                    if (infomodel != null)
+                                    item.ActiveState = infomodel.ActiveState;
+                                    item.CompanyAddress = infomodel.CompanyAddress;
+                                    item.CompanyArea = infomodel.CompanyArea;
+                                    item.CompanyCity = infomodel.CompanyCity;
+                                    item.CompanyCountry = infomodel.CompanyCountry;
+                                    item.CompanyEmail = infomodel.CompanyEmail;
+                                    item.CompanyFax = infomodel.CompanyFax;
+                                    item.CompanyHomepage = infomodel.CompanyHomepage;
+                                    item.CompanyName = infomodel.CompanyName;
+                                    item.CompanyTelephone = infomodel.CompanyTelephone;
+                                    item.IM = infomodel.IM;
+                                    item.Mobile = infomodel.Mobile;
+                                    item.NickName = infomodel.NickName;
+                                    item.OperatingRange = infomodel.OperatingRange;
+                                    item.PersonAddress = infomodel.PersonAddress;
+                                    item.PersonArea = infomodel.PersonArea;
+                                    item.PersonCity = infomodel.PersonCity;
+                                    item.PersonCountry = infomodel.PersonCountry;
+                                    item.PersonEmail = infomodel.PersonEmail;
+                                    item.PersonHomepage = infomodel.PersonHomepage;
+                                    item.PersonTelephone = infomodel.PersonTelephone;
+                                    item.Position = infomodel.Position;
+                                    item.Sex = infomodel.Sex;
+                                    item.RealName = infomodel.RealName;
+                                    if (infomodel.Creator == AppStaticData.CurrentUserInfo.AccountID)
                                     {
-                                        item.ActiveState = infomodel.ActiveState;
-                                        item.CompanyAddress = infomodel.CompanyAddress;
-                                        item.CompanyArea = infomodel.CompanyArea;
-                                        item.CompanyCity = infomodel.CompanyCity;
-                                        item.CompanyCountry = infomodel.CompanyCountry;
-                                        item.CompanyEmail = infomodel.CompanyEmail;
-                                        item.CompanyFax = infomodel.CompanyFax;
-                                        item.CompanyHomepage = infomodel.CompanyHomepage;
-                                        item.CompanyName = infomodel.CompanyName;
-                                        item.CompanyTelephone = infomodel.CompanyTelephone;
-                                        item.IM = infomodel.IM;
-                                        item.Mobile = infomodel.Mobile;
-                                        item.NickName = infomodel.NickName;
-                                        item.OperatingRange = infomodel.OperatingRange;
-                                        item.PersonAddress = infomodel.PersonAddress;
-                                        item.PersonArea = infomodel.PersonArea;
-                                        item.PersonCity = infomodel.PersonCity;
-                                        item.PersonCountry = infomodel.PersonCountry;
-                                        item.PersonEmail = infomodel.PersonEmail;
-                                        item.PersonHomepage = infomodel.PersonHomepage;
-                                        item.PersonTelephone = infomodel.PersonTelephone;
-                                        item.Position = infomodel.Position;
-                                        item.Sex = infomodel.Sex;
-                                        item.RealName = infomodel.RealName;
-                                        if (infomodel.Creator == AppStaticData.CurrentUserInfo.AccountID)
-                                        {
-                                            item.Creator = infomodel.Creator == null ? null : (Int32?)infomodel.Creator;
-                                        }
-                                        #region 更新头像名片标志
-
-                                        if (infomodel.AvatorPath != "" && infomodel.AvatorPath != null)
-                                        {
-                                            try
-                                            {
-                                                Uri uri = new Uri(infomodel.AvatorPath);
-                                                if ("http".Equals(uri.Scheme, StringComparison.CurrentCultureIgnoreCase))
-                                                {
-                                                    UriBuilder uriBuilder = new UriBuilder(uri);
-                                                    uriBuilder.Host = new Uri(AppStaticData.commonfile).Host;
-                                                    uriBuilder.Port = new Uri(AppStaticData.commonfile).Port;
-
-                                                    string scheme = infomodel.AvatorPath.Substring((infomodel.AvatorPath.LastIndexOf(".")));
-                                                    string destFileName = Path.GetTempPath() + "Avator" + item.UserIdentity + scheme;
-                                                    WebClient wc = new WebClient();
-                                                    wc.DownloadFileCompleted += new AsyncCompletedEventHandler(AvatorWC_DownloadFileCompleted);
-                                                    wc.DownloadFileAsync(uriBuilder.Uri, destFileName, new AccountInfoAndFile() { AccountInfoModel = item, DowanlFileName = destFileName });
-                                                }
-                                            }
-                                            catch (Exception)
-                                            { }
-                                        }
-
-                                        if (infomodel.CardPath != "" && infomodel.CardPath != null)
-                                        {
-
-                                            try
-                                            {
-                                                Uri uri = new Uri(infomodel.CardPath);
-                                                if ("http".Equals(uri.Scheme, StringComparison.CurrentCultureIgnoreCase))
-                                                {
-                                                    UriBuilder uriBuilder = new UriBuilder(uri);
-                                                    uriBuilder.Host = new Uri(AppStaticData.commonfile).Host;
-                                                    uriBuilder.Port = new Uri(AppStaticData.commonfile).Port;
-
-                                                    string strs = infomodel.CardPath.Substring((infomodel.CardPath.LastIndexOf(".") + 1));
-                                                    string destFileName = Path.GetTempPath() + "Card" + item.UserIdentity + strs;
-                                                    WebClient wc = new WebClient();
-                                                    wc.DownloadFileCompleted += new AsyncCompletedEventHandler(CardWC_DownloadFileCompleted);
-                                                    wc.DownloadFileAsync(uriBuilder.Uri, destFileName, new AccountInfoAndFile() { AccountInfoModel = item, DowanlFileName = destFileName });
-                                                }
-                                            }
-                                            catch (Exception)
-                                            { }
-                                        }
-
-                                        if (infomodel.LogoPath != "" && infomodel.LogoPath != null)
-                                        {
-
-                                            try
-                                            {
-                                                Uri uri = new Uri(infomodel.LogoPath);
-                                                if ("http".Equals(uri.Scheme, StringComparison.CurrentCultureIgnoreCase))
-                                                {
-                                                    UriBuilder uriBuilder = new UriBuilder(uri);
-                                                    uriBuilder.Host = new Uri(AppStaticData.commonfile).Host;
-                                                    uriBuilder.Port = new Uri(AppStaticData.commonfile).Port;
-
-                                                    string strs = infomodel.LogoPath.Substring((infomodel.LogoPath.LastIndexOf(".") + 1));
-                                                    string destFileName = Path.GetTempPath() + "Logo" + item.UserIdentity + strs;
-                                                    WebClient wc = new WebClient();
-                                                    wc.DownloadFileCompleted += new AsyncCompletedEventHandler(LogoWC_DownloadFileCompleted);
-                                                    wc.DownloadFileAsync(uriBuilder.Uri, destFileName, new AccountInfoAndFile() { AccountInfoModel = item, DowanlFileName = destFileName });
-                                                }
-                                            }
-                                            catch (Exception)
-                                            { }
-                                        }
-                                        #endregion
+                                        item.Creator = infomodel.Creator == null ? null : (Int32?)infomodel.Creator;
                                     }
+                                    #region 更新头像名片标志
+
+                                    if (infomodel.AvatorPath != "" && infomodel.AvatorPath != null)
+                                    {
+                                        try
+                                        {
+                                            Uri uri = new Uri(infomodel.AvatorPath);
+                                            if ("http".Equals(uri.Scheme, StringComparison.CurrentCultureIgnoreCase))
+                                            {
+                                                UriBuilder uriBuilder = new UriBuilder(uri);
+                                                uriBuilder.Host = new Uri(AppStaticData.commonfile).Host;
+                                                uriBuilder.Port = new Uri(AppStaticData.commonfile).Port;
+
+                                                string scheme = infomodel.AvatorPath.Substring((infomodel.AvatorPath.LastIndexOf(".")));
+                                                string destFileName = Path.GetTempPath() + "Avator" + item.UserIdentity + scheme;
+                                                WebClient wc = new WebClient();
+                                                wc.DownloadFileCompleted += new AsyncCompletedEventHandler(AvatorWC_DownloadFileCompleted);
+                                                wc.DownloadFileAsync(uriBuilder.Uri, destFileName, new AccountInfoAndFile() { AccountInfoModel = item, DowanlFileName = destFileName });
+                                            }
+                                        }
+                                        catch (Exception)
+                                        { }
+                                    }
+
+                                    if (infomodel.CardPath != "" && infomodel.CardPath != null)
+                                    {
+
+                                        try
+                                        {
+                                            Uri uri = new Uri(infomodel.CardPath);
+                                            if ("http".Equals(uri.Scheme, StringComparison.CurrentCultureIgnoreCase))
+                                            {
+                                                UriBuilder uriBuilder = new UriBuilder(uri);
+                                                uriBuilder.Host = new Uri(AppStaticData.commonfile).Host;
+                                                uriBuilder.Port = new Uri(AppStaticData.commonfile).Port;
+
+                                                string strs = infomodel.CardPath.Substring((infomodel.CardPath.LastIndexOf(".") + 1));
+                                                string destFileName = Path.GetTempPath() + "Card" + item.UserIdentity + strs;
+                                                WebClient wc = new WebClient();
+                                                wc.DownloadFileCompleted += new AsyncCompletedEventHandler(CardWC_DownloadFileCompleted);
+                                                wc.DownloadFileAsync(uriBuilder.Uri, destFileName, new AccountInfoAndFile() { AccountInfoModel = item, DowanlFileName = destFileName });
+                                            }
+                                        }
+                                        catch (Exception)
+                                        { }
+                                    }
+
+                                    if (infomodel.LogoPath != "" && infomodel.LogoPath != null)
+                                    {
+
+                                        try
+                                        {
+                                            Uri uri = new Uri(infomodel.LogoPath);
+                                            if ("http".Equals(uri.Scheme, StringComparison.CurrentCultureIgnoreCase))
+                                            {
+                                                UriBuilder uriBuilder = new UriBuilder(uri);
+                                                uriBuilder.Host = new Uri(AppStaticData.commonfile).Host;
+                                                uriBuilder.Port = new Uri(AppStaticData.commonfile).Port;
+
+                                                string strs = infomodel.LogoPath.Substring((infomodel.LogoPath.LastIndexOf(".") + 1));
+                                                string destFileName = Path.GetTempPath() + "Logo" + item.UserIdentity + strs;
+                                                WebClient wc = new WebClient();
+                                                wc.DownloadFileCompleted += new AsyncCompletedEventHandler(LogoWC_DownloadFileCompleted);
+                                                wc.DownloadFileAsync(uriBuilder.Uri, destFileName, new AccountInfoAndFile() { AccountInfoModel = item, DowanlFileName = destFileName });
+                                            }
+                                        }
+                                        catch (Exception)
+                                        { }
+                                    }
+                                    #endregion
                                 }
-                                catch (Exception)
-                                { }
                             }
+                            catch (Exception)
+                            { }
                         }
-                        //刷新组名
-                        TreeViewInfoHelper.RefreshShowGroupName(groupitem);
                     }
+                    //刷新组名
+                    TreeViewInfoHelper.RefreshShowGroupName(groupitem);
                 }
+            }
 
-                //刷新了个人信息资料后，清除内存中该用户的信息
-                AppStaticData.LocalAccountInfoModelList.Clear();
-
-            }));
+            //刷新了个人信息资料后，清除内存中该用户的信息
+            AppStaticData.LocalAccountInfoModelList.Clear();
         }
 
         /// <summary>
@@ -450,6 +446,7 @@ namespace Solredex.CC
         /// </summary>
         private void AvatorWC_DownloadFileCompleted(object sender, AsyncCompletedEventArgs e)
         {
+            ((WebClient)sender).Dispose();
             this.Dispatcher.BeginInvoke(new Action(() =>
             {
                 try
@@ -475,6 +472,7 @@ namespace Solredex.CC
         /// </summary>
         private void CardWC_DownloadFileCompleted(object sender, AsyncCompletedEventArgs e)
         {
+            ((WebClient)sender).Dispose();
             this.Dispatcher.BeginInvoke(new Action(() =>
             {
                 try
@@ -500,6 +498,7 @@ namespace Solredex.CC
         /// </summary>
         private void LogoWC_DownloadFileCompleted(object sender, AsyncCompletedEventArgs e)
         {
+            ((WebClient)sender).Dispose();
             this.Dispatcher.BeginInvoke(new Action(() =>
             {
                 try
@@ -884,6 +883,10 @@ namespace Solredex.CC
                                 break;
                             }
                         }
+                        if (kvpList.Count == 5)
+                        {
+                            break;
+                        }
                     }
                 }
                 args.DataSource = kvpList;
@@ -909,6 +912,11 @@ namespace Solredex.CC
         {
             if (!string.IsNullOrEmpty(m_autoSelectValue))
             {
+                //登录回复清空了人脉管理组件时先重新创建
+                if (AppStaticData.m_ContactsManagerTabControl == null)
+                {
+                    bnt_ContactsControl_Click(null, null);
+                }
                 (AppStaticData.m_ContactsManagerTabControl as ContactsManagerTabControl).CitiesSelectCarte(m_autoSelectValue);
                 if (txtb_ModuleName.Text != "人脉管理")
                 {
@@ -993,7 +1001,10 @@ namespace Solredex.CC
                                 }
                                 else if (activeState.ActiveState == ActiveStates.OffLine)
                                 {
-                                    LoginStatusShow(ActiveStates.OffLine);
+                                    this.Dispatcher.BeginInvoke(new Action(() =>
+                                    {
+                                        LoginStatusShow(ActiveStates.OffLine);
+                                    }));
                                 }
                             }
                             else
@@ -1219,6 +1230,10 @@ namespace Solredex.CC
                         {
                             Application.Current.Dispatcher.BeginInvoke(new Action(() =>
                             {
+                                if (AppStaticData.m_ContactsManagerTabControl == null)
+                                {
+                                    bnt_ContactsControl_Click(null, null);
+                                }
                                 MemoryStream ms = new MemoryStream(groupDataReply.GroupData);
                                 for (int i = 0; i < ms.Length; i += 24)
                                 {
@@ -1238,6 +1253,10 @@ namespace Solredex.CC
                         {
                             Application.Current.Dispatcher.BeginInvoke(new Action(() =>
                             {
+                                if (AppStaticData.m_ContactsManagerTabControl == null)
+                                {
+                                    bnt_ContactsControl_Click(null, null);
+                                }
                                 MemoryStream ms = new MemoryStream(groupDataReply.GroupData);
                                 for (int i = 0; i < ms.Length; i += 24)
                                 {
@@ -1276,6 +1295,7 @@ namespace Solredex.CC
                             LoginRecordRequest lr = new LoginRecordRequest(Version.V_0001, RecordSequence, (ushort)10);
                             RegistryKey Rkey = Registry.LocalMachine.OpenSubKey(@"Software\Microsoft\Windows NT\CurrentVersion");
                             lr.Platform = Encoding.ASCII.GetBytes(DigitalConvert.ToString(Rkey.GetValue("ProductName"), ""));
+                            Rkey.Close();
                             lr.SessionKey = loginReply.SessionKey;
                             lr.UserAgent = null;
                             lr.UserIdentity = loginReply.UserIdentity;

@@ -90,7 +90,7 @@ namespace Solredex.CC
                         l_request.SocketAddress = AppStaticHelper.AppStaticData.GetIPEndPointListen(AppStaticHelper.AppStaticData.NetWorkServer).ToArray();
                         l_request.UserIdentity = Encoding.ASCII.GetBytes(AppStaticHelper.AppStaticData.CurrentUserInfo.UserIdentity);
                         byte[] l_buffer = new byte[2048];
-                        int l_count = (int)l_request.Serialize(l_buffer, 0);
+                        int l_count = l_request.Serialize(l_buffer, 0);
 
                         AppStaticHelper.AppStaticData.AddSendList(new SendInfoModel
                         {
@@ -243,7 +243,7 @@ namespace Solredex.CC
                         l_request.ActiveState = AppStaticHelper.AppStaticData.CurrentUserInfo.ActiveState == 1 ? ActiveStates.OnLine : ActiveStates.Hidden;
                     }
                     byte[] l_buffer = new byte[2048];
-                    int l_count = (int)l_request.Serialize(l_buffer, 0);
+                    int l_count = l_request.Serialize(l_buffer, 0);
 
                     AppStaticHelper.AppStaticData.AddSendList(new SendInfoModel
                     {
@@ -293,7 +293,7 @@ namespace Solredex.CC
                         l_request.ClientVersion = System.Text.Encoding.Unicode.GetBytes(AppStaticHelper.AppStaticData.ClientVersion);                      
                         
                         byte[] l_buffer = new byte[2048];
-                        int l_count = (int)l_request.Serialize(l_buffer, 0);
+                        int l_count = l_request.Serialize(l_buffer, 0);
 
                         AppStaticHelper.AppStaticData.AddSendList(new SendInfoModel
                         {
@@ -326,7 +326,7 @@ namespace Solredex.CC
                         }
                         l_reqGroup.UserIdentity = Encoding.ASCII.GetBytes(AppStaticHelper.AppStaticData.CurrentUserInfo.UserIdentity);
                         l_buffer = new byte[2048];
-                        l_count = (int)l_reqGroup.Serialize(l_buffer, 0);
+                        l_count = l_reqGroup.Serialize(l_buffer, 0);
 
                         AppStaticHelper.AppStaticData.AddSendList(new SendInfoModel
                         {
@@ -425,7 +425,7 @@ namespace Solredex.CC
                             l_reqFriend.UserIdentity = Encoding.ASCII.GetBytes(AppStaticHelper.AppStaticData.CurrentUserInfo.UserIdentity);
                         }
                         byte[] l_buffer = new byte[2048];
-                        int l_count = (int)l_reqFriend.Serialize(l_buffer, 0);
+                        int l_count = l_reqFriend.Serialize(l_buffer, 0);
 
                         AppStaticHelper.AppStaticData.AddSendList(new SendInfoModel
                         {

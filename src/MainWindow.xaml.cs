@@ -119,12 +119,12 @@ namespace Solredex.CC
 
             //发送离线状态
             uint Sequence = AppStaticData.Sequence;
-            LogoutRequest loginRequest = new LogoutRequest(Version.V_0001, Sequence, (ushort)10);
+            LogoutRequest loginRequest = new LogoutRequest(Version.V_0001, Sequence, 10);
             loginRequest.UserIdentity = Encoding.ASCII.GetBytes(AppStaticData.CurrentUserInfo.UserIdentity);
             loginRequest.SessionKey = (uint)AppStaticData.CurrentUserInfo.AccountID;
 
             byte[] buffer = new byte[2048];
-            int Size = (int)loginRequest.Serialize(buffer, 0);
+            int Size = loginRequest.Serialize(buffer, 0);
             AppStaticData.NetWorkServer.Send(buffer, Size, AppStaticData.ServerIp);
 
             Thread.Sleep(1000);//等待1000毫秒后关闭
@@ -169,7 +169,7 @@ namespace Solredex.CC
                                     uint LoginSequence = AppStaticData.Sequence;
 
                                     //登陆
-                                    ActiveStateRequest loginRequest = new ActiveStateRequest(Version.V_0001, LoginSequence, (ushort)10);
+                                    ActiveStateRequest loginRequest = new ActiveStateRequest(Version.V_0001, LoginSequence, 10);
                                     loginRequest.SessionKey = (uint)AppStaticData.CurrentUserInfo.AccountID;
                                     loginRequest.SocketAddress = AppStaticData.GetIPEndPointListen(AppStaticData.NetWorkServer).ToArray();
                                     loginRequest.TargetUserIdentity = Encoding.ASCII.GetBytes(item.UserIdentity);
@@ -178,7 +178,7 @@ namespace Solredex.CC
                                     loginRequest.ActiveState = Loginselect.Loginstatus;
 
                                     byte[] buffer = new byte[2048];
-                                    int Size = (int)loginRequest.Serialize(buffer, 0);
+                                    int Size = loginRequest.Serialize(buffer, 0);
                                     AppStaticData.AddSendList(new SendInfoModel() { ID = LoginSequence, Sendbuffer = buffer, Size = Size, SendIp = AppStaticData.ServerIp });
                                 }
                             }
@@ -199,7 +199,7 @@ namespace Solredex.CC
                 uint LoginSequence = AppStaticData.Sequence;
 
                 //登陆
-                ActiveStateRequest loginRequest = new ActiveStateRequest(Version.V_0001, LoginSequence, (ushort)10);
+                ActiveStateRequest loginRequest = new ActiveStateRequest(Version.V_0001, LoginSequence, 10);
                 loginRequest.SessionKey = (uint)AppStaticData.CurrentUserInfo.AccountID;
                 loginRequest.UserIdentity = Encoding.ASCII.GetBytes(AppStaticData.CurrentUserInfo.UserIdentity);
                 loginRequest.ActiveState = (cbox_State.SelectedItem as LoginStatus).Loginstatus;
@@ -208,7 +208,7 @@ namespace Solredex.CC
                 loginRequest.TargetUserIdentity = Encoding.ASCII.GetBytes(AppStaticData.CurrentUserInfo.UserIdentity);
 
                 byte[] buffer = new byte[2048];
-                int Size = (int)loginRequest.Serialize(buffer, 0);
+                int Size = loginRequest.Serialize(buffer, 0);
                 AppStaticData.AddSendList(new SendInfoModel() { ID = LoginSequence, Sendbuffer = buffer, Size = Size, SendIp = AppStaticData.ServerIp });
             }
             catch (System.Exception)
@@ -271,7 +271,7 @@ namespace Solredex.CC
             keepAlive.SessionKey = (uint)AppStaticData.CurrentUserInfo.AccountID;
             keepAlive.UserIdentity = Encoding.ASCII.GetBytes(AppStaticData.CurrentUserInfo.UserIdentity);
             byte[] buffer = new byte[2048];
-            int Size = (int)keepAlive.Serialize(buffer, 0);
+            int Size = keepAlive.Serialize(buffer, 0);
 
             AppStaticData.AddSendList(new SendInfoModel() { ID = sequence, Sendbuffer = buffer, Size = Size, SendIp = AppStaticData.ServerIp });
         }
@@ -292,7 +292,7 @@ namespace Solredex.CC
                             uint LoginSequence = AppStaticData.Sequence;
 
                             //登陆
-                            ActiveStateRequest loginRequest = new ActiveStateRequest(Version.V_0001, LoginSequence, (ushort)170);
+                            ActiveStateRequest loginRequest = new ActiveStateRequest(Version.V_0001, LoginSequence, 170);
                             loginRequest.SessionKey = (uint)AppStaticData.CurrentUserInfo.AccountID;
                             loginRequest.UserIdentity = Encoding.ASCII.GetBytes(AppStaticData.CurrentUserInfo.UserIdentity);
                             loginRequest.TargetID = (uint)item.AccountID;
@@ -301,7 +301,7 @@ namespace Solredex.CC
                             loginRequest.ActiveState = (byte)AppStaticData.CurrentUserInfo.ActiveState;
 
                             byte[] buffer = new byte[2048];
-                            int Size = (int)loginRequest.Serialize(buffer, 0);
+                            int Size = loginRequest.Serialize(buffer, 0);
                             AppStaticData.AddSendList(new SendInfoModel() { ID = LoginSequence, Sendbuffer = buffer, Size = Size, SendIp = AppStaticData.ServerIp });
                         }
                     }
@@ -354,7 +354,7 @@ namespace Solredex.CC
                                     item.RealName = infomodel.RealName;
                                     if (infomodel.Creator == AppStaticData.CurrentUserInfo.AccountID)
                                     {
-                                        item.Creator = infomodel.Creator == null ? null : (Int32?)infomodel.Creator;
+                                        item.Creator = infomodel.Creator;
                                     }
                                     #region 更新头像名片标志
 
@@ -989,7 +989,7 @@ namespace Solredex.CC
                                 {
                                     this.Dispatcher.BeginInvoke(new Action(() =>
                                     {
-                                        AppStaticData.CurrentUserInfo.ActiveState = (int)ActiveStates.OffLine;
+                                        AppStaticData.CurrentUserInfo.ActiveState = ActiveStates.OffLine;
                                         m_RemindAvatarTimer.Stop();
                                         m_ApplicationHeartbeatUserStatusTime.Stop();
                                         WarningWindow ww = new WarningWindow();
@@ -1292,7 +1292,7 @@ namespace Solredex.CC
                             #region 记录app登陆记录
 
                             uint RecordSequence = AppStaticData.Sequence;
-                            LoginRecordRequest lr = new LoginRecordRequest(Version.V_0001, RecordSequence, (ushort)10);
+                            LoginRecordRequest lr = new LoginRecordRequest(Version.V_0001, RecordSequence, 10);
                             RegistryKey Rkey = Registry.LocalMachine.OpenSubKey(@"Software\Microsoft\Windows NT\CurrentVersion");
                             lr.Platform = Encoding.ASCII.GetBytes(DigitalConvert.ToString(Rkey.GetValue("ProductName"), ""));
                             Rkey.Close();
@@ -1302,7 +1302,7 @@ namespace Solredex.CC
                             lr.Client = null;
                             lr.ClientVersion = null;
                             byte[] recordBuffer = new byte[2048];
-                            int recordSize = (int)lr.Serialize(recordBuffer, 0);
+                            int recordSize = lr.Serialize(recordBuffer, 0);
                             AppStaticData.AddSendList(new SendInfoModel() { ID = RecordSequence, Sendbuffer = recordBuffer, Size = recordSize, SendIp = AppStaticData.ServerIp });
 
                             #endregion
@@ -1325,7 +1325,7 @@ namespace Solredex.CC
                             gdreq.SessionKey = (uint)AppStaticData.CurrentUserInfo.AccountID;
                             gdreq.UserIdentity = Encoding.ASCII.GetBytes(AppStaticData.CurrentUserInfo.UserIdentity);
                             byte[] buffer = new byte[2048];
-                            int Size = (int)gdreq.Serialize(buffer, 0);
+                            int Size = gdreq.Serialize(buffer, 0);
                             AppStaticData.AddSendList(new SendInfoModel() { ID = GroupDataSequence, Sendbuffer = buffer, Size = Size, SendIp = AppStaticData.ServerIp });
                         }
                         else if (loginReply.MessageCode == MessageCode.LoginErrer)

@@ -240,7 +240,7 @@ namespace Solredex.CC
                         l_request.Password = AppStaticHelper.AppStaticData.CurrentUserInfo.Password;
                         l_request.LoginToken = l_loginToken.LoginToken;
                         l_request.SocketAddress = AppStaticHelper.AppStaticData.GetIPEndPointListen(AppStaticHelper.AppStaticData.NetWorkServer).ToArray();
-                        l_request.ActiveState = AppStaticHelper.AppStaticData.CurrentUserInfo.ActiveState == 1 ? ActiveStates.OnLine : ActiveStates.Hidden;
+                        l_request.ActiveState = AppStaticHelper.AppStaticData.CurrentUserInfo.ActiveState == ActiveStates.OnLine ? ActiveStates.OnLine : ActiveStates.Hidden;
                     }
                     byte[] l_buffer = new byte[2048];
                     int l_count = l_request.Serialize(l_buffer, 0);

@@ -119,12 +119,12 @@ namespace Solredex.CC
 
             //发送离线状态
             uint Sequence = AppStaticData.Sequence;
-            LogoutRequest loginRequest = new LogoutRequest(Version.V_0001, Sequence, 10);
-            loginRequest.UserIdentity = Encoding.ASCII.GetBytes(AppStaticData.CurrentUserInfo.UserIdentity);
-            loginRequest.SessionKey = (uint)AppStaticData.CurrentUserInfo.AccountID;
+            LogoutRequest logoutRequest = new LogoutRequest(Version.V_0001, Sequence, 10);
+            logoutRequest.UserIdentity = Encoding.ASCII.GetBytes(AppStaticData.CurrentUserInfo.UserIdentity);
+            logoutRequest.SessionKey = (uint)AppStaticData.CurrentUserInfo.AccountID;
 
             byte[] buffer = new byte[2048];
-            int Size = loginRequest.Serialize(buffer, 0);
+            int Size = logoutRequest.Serialize(buffer, 0);
             AppStaticData.NetWorkServer.Send(buffer, Size, AppStaticData.ServerIp);
 
             Thread.Sleep(1000);//等待1000毫秒后关闭
@@ -1453,13 +1453,13 @@ namespace Solredex.CC
         /// <summary>
         /// 窗口设置右下角加载方法
         /// </summary>
-        public void SetWindowStartupLocation(Window window, int width = 2, int weight = 2)
+        public void SetWindowStartupLocation(Window window, int rightMargin = 2, int bottomMargin = 2)
         {
             Rect rect = SystemParameters.WorkArea;//获取工作区大小 
             double screenWidth = rect.Width;
             double screenHeight = SystemParameters.WorkArea.Height;
-            window.Left = screenWidth - window.Width - width;//竖边距离为2
-            window.Top = screenHeight - window.Height - weight;//底部距离为2
+            window.Left = screenWidth - window.Width - rightMargin;//竖边距离为2
+            window.Top = screenHeight - window.Height - bottomMargin;//底部距离为2
         }
 
         void m_ForLoginTimer_Tick(object sender, EventArgs e)
